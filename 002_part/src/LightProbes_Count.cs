@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// This class has no members, so adding it to an object changes nothing.
+/// </summary>
+public class LightProbes_Count : MonoBehaviour {
+}
