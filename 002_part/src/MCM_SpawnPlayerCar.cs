@@ -134,6 +134,7 @@ public class MCM_SpawnPlayerCar : MonoBehaviourPunCallbacks
     
     public void CurrentRoom_IsVisible_False()
     {
+        PhotonNetwork.CurrentRoom.IsVisible = false;
     }
 
     private void CalculateGuiElementsSize()
