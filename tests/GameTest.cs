@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -9,9 +13,11 @@ using Xunit;
 /// <summary>
 /// Each test starts from a reset engine with the example's scenes, and runs the example's commands.
 /// </summary>
-public abstract class GameTest
+public abstract class GameTest : IDisposable
 {
     readonly StringWriter output = new StringWriter();
+    HttpListener server;
+    int mark;
 
     protected GameTest()
     {
@@ -25,18 +31,51 @@ public abstract class GameTest
         Console.SetOut(output);
     }
 
+    public void Dispose() => server?.Close();
+
     /// <summary>
-    /// Runs the commands and answers what they printed.
+    /// Runs the commands and answers what was printed since the last call.
     /// </summary>
     protected string Run(params string[] commands)
     {
-        int start = output.GetStringBuilder().Length;
         foreach (var command in commands) Program.Run(command);
-        return output.ToString().Substring(start);
+        var printed = output.ToString().Substring(mark);
+        mark += printed.Length;
+        return printed;
     }
 
-    protected static GameObject Find(string name) => System.Linq.Enumerable.First(Host.SceneObjects(), g => g.name == name || g.tag == name);
+    /// <summary>
+    /// Serves the settings document on 127.0.0.1, where WEB_ORIGIN points.
+    /// </summary>
+    protected void ServeDocument(string json)
+    {
+        var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        string origin = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+        port.Stop();
+        server = new HttpListener();
+        server.Prefixes.Add(origin);
+        server.Start();
+        Environment.SetEnvironmentVariable("WEB_ORIGIN", origin);
+        Task.Run(async () =>
+        {
+            while (server.IsListening)
+            {
+                var context = await server.GetContextAsync();
+                var body = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath.EndsWith("/webgl/docs/cars-multiplayer.json") ? json : "");
+                context.Response.StatusCode = body.Length > 0 ? 200 : 404;
+                context.Response.OutputStream.Write(body);
+                context.Response.Close();
+            }
+        });
+    }
+
+    protected static GameObject Find(string name) => Host.SceneObjects().First(g => g.name == name || g.tag == name);
+    protected static T Find<T>(string name) => Find(name).GetComponent<T>();
 
     protected static T Field<T>(object target, string name) =>
         (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+
+    protected static void SetField(object target, string name, object value) =>
+        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 }

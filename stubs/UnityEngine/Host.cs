@@ -433,7 +433,7 @@ namespace UnityEngine
                 typed = null;
                 GUI.changed = true;
             }
-            Draw("{" + text + "}");
+            Draw("{" + text + "}" + (GUI.enabled ? "" : " (disabled)"));
             return text;
         }
 

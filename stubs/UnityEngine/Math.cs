@@ -92,7 +92,7 @@ namespace UnityEngine
             {
                 var (f, r, u) = (this * Vector3.forward, this * Vector3.right, this * Vector3.up);
                 float Angle(float radians) => (radians / Deg % 360f + 360f) % 360f;
-                return new Vector3(Angle(MathF.Asin(Math.Clamp(-f.y, -1f, 1f))), Angle(MathF.Atan2(f.x, f.z)), Angle(MathF.Atan2(r.y, u.y)));
+                return new Vector3(Angle(MathF.Atan2(-f.y, MathF.Sqrt(f.x * f.x + f.z * f.z))), Angle(MathF.Atan2(f.x, f.z)), Angle(MathF.Atan2(r.y, u.y)));
             }
         }
     }
