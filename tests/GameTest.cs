@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -25,13 +26,22 @@ public abstract class GameTest : IDisposable
         LoadPlayerCars.PlayerCars = null;
         LoadPlayerCars.ChangableWheels = null;
         Environment.SetEnvironmentVariable("WEB_ORIGIN", "http://127.0.0.1:9");
-        Environment.SetEnvironmentVariable("PARENT_LOCATION", null);
+        unsetenv("PARENT_LOCATION");
         UnityEngine.Random.InitState(7);
         Scenes.Register();
         Console.SetOut(output);
     }
 
     public void Dispose() => server?.Close();
+
+    /// <summary>
+    /// The page stand-in reads the process's own environment, which Environment.SetEnvironmentVariable leaves alone.
+    /// </summary>
+    [DllImport("libc")]
+    protected static extern int setenv(string name, string value, int overwrite);
+
+    [DllImport("libc")]
+    static extern int unsetenv(string name);
 
     /// <summary>
     /// Runs the commands and answers what was printed since the last call.
@@ -70,7 +80,7 @@ public abstract class GameTest : IDisposable
         });
     }
 
-    protected static GameObject Find(string name) => Host.SceneObjects().First(g => g.name == name || g.tag == name);
+    protected static GameObject Find(string name) => Host.SceneObjects().FirstOrDefault(g => g.name == name || g.tag == name);
     protected static T Find<T>(string name) => Find(name).GetComponent<T>();
 
     protected static T Field<T>(object target, string name) =>

@@ -232,7 +232,10 @@ namespace Photon.Pun
         /// <summary>
         /// Tells a client in the room's lobby that the room appeared, changed or went.
         /// </summary>
-        internal static void RoomChanged(Room room, bool removed) => Enqueue(() => ListRooms(new[] { room }, removed, false));
+        internal static void RoomChanged(Room room, bool removed)
+        {
+            if (InLobby) Enqueue(() => ListRooms(new[] { room }, removed, false));
+        }
 
         static void ListRooms(IEnumerable<Room> list, bool removed, bool always)
         {
