@@ -87,9 +87,9 @@ public static class Program
                 default: Console.WriteLine("unknown command"); break;
             }
         }
-        catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException || e is InvalidOperationException)
+        catch (Exception e)
         {
-            Console.WriteLine("error: " + e.Message);
+            Console.WriteLine("error: " + (e.InnerException ?? e).Message);
         }
     }
 

@@ -56,7 +56,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsValid() => op != null;
         public bool IsDone => op != null && op.status != AsyncOperationStatus.None;
         public float PercentComplete => op?.percent ?? 0f;
-        public AsyncOperationStatus Status => op?.status ?? AsyncOperationStatus.None;
         public TObject Result => op?.result is TObject result ? result : default;
         bool IDone.Done => IsDone;
     }
