@@ -83,9 +83,6 @@ public abstract class GameTest : IDisposable
     protected static GameObject Find(string name) => Host.SceneObjects().FirstOrDefault(g => g.name == name || g.tag == name);
     protected static T Find<T>(string name) => Find(name).GetComponent<T>();
 
-    protected static T Field<T>(object target, string name) =>
-        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
-
     protected static void SetField(object target, string name, object value) =>
         target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 }

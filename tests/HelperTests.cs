@@ -155,7 +155,7 @@ public class HelperTests : GameTest
     public void ATieKeepsTheLowerTexture()
     {
         Run("scene SRP3M_scene1Game");
-        Find<Terrain>("Terrain").terrainData.SetAlphamaps(0, 0, new float[,,] { { { 0.2f, 0.4f, 0.4f } } });
-        Assert.Equal(1, TerrainSurface.GetMainTexture(new Vector3(-499, 0, -499)));
+        Find<Terrain>("Terrain").terrainData.SetAlphamaps(3, 0, new float[,,] { { { 0.5f, 0.5f } } });
+        Assert.Equal(0, TerrainSurface.GetMainTexture(new Vector3(499, 0, -499)));
     }
 }

@@ -279,15 +279,16 @@ namespace UnityEngine
         public int alphamapWidth => alphamaps.GetLength(1);
         public int alphamapHeight => alphamaps.GetLength(0);
 
+        /// <summary>
+        /// The first call sizes the map (in Unity, the alphamap resolution and terrain layers do).
+        /// </summary>
         public void SetAlphamaps(int x, int y, float[,,] map)
         {
-            var grown = new float[Math.Max(alphamapHeight, y + map.GetLength(0)), Math.Max(alphamapWidth, x + map.GetLength(1)), map.GetLength(2)];
-            foreach (var (source, x0, y0) in new[] { (alphamaps, 0, 0), (map, x, y) })
-                for (int i = 0; i < source.GetLength(0); i++)
-                    for (int j = 0; j < source.GetLength(1); j++)
-                        for (int k = 0; k < Math.Min(source.GetLength(2), grown.GetLength(2)); k++)
-                            grown[y0 + i, x0 + j, k] = source[i, j, k];
-            alphamaps = grown;
+            if (alphamaps.Length == 0) alphamaps = new float[y + map.GetLength(0), x + map.GetLength(1), map.GetLength(2)];
+            for (int i = 0; i < map.GetLength(0); i++)
+                for (int j = 0; j < map.GetLength(1); j++)
+                    for (int k = 0; k < map.GetLength(2); k++)
+                        alphamaps[y + i, x + j, k] = map[i, j, k];
         }
 
         /// <summary>
