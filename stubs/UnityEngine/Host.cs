@@ -29,7 +29,7 @@ namespace UnityEngine
             public double due, repeat;
         }
 
-        static readonly Dictionary<string, (Action build, long bytes)> scenes = new Dictionary<string, (Action, long)>();
+        static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static readonly Dictionary<string, long> downloadBytes = new Dictionary<string, long>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         internal static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
@@ -61,7 +61,7 @@ namespace UnityEngine
 
         public static void AddScene(string name, Action build, long downloadSize = 0)
         {
-            scenes[name] = (build, downloadSize);
+            scenes[name] = build;
             downloadBytes[name] = downloadSize;
         }
 
@@ -348,7 +348,7 @@ namespace UnityEngine
             building = true;
             try
             {
-                scenes[name].build();
+                scenes[name]();
             }
             finally
             {
