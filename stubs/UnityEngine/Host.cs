@@ -339,11 +339,21 @@ namespace UnityEngine
             now = frame / 60.0;
         }
 
+        static List<GameObject> Roots() => active.objects.Where(g => g.transform.parent is null).ToList();
+
+        /// <summary>
+        /// Destroys every object of the active scene at once.
+        /// </summary>
+        static void Unload()
+        {
+            if (active != null) Roots().ForEach(DestroyNow);
+        }
+
         static void BuildScene()
         {
             var name = pendingScene;
             pendingScene = null;
-            if (active != null) foreach (var go in active.objects.Where(g => g.transform.parent is null).ToList()) DestroyNow(go);
+            Unload();
             active = new SceneData { name = name };
             building = true;
             try
@@ -355,7 +365,7 @@ namespace UnityEngine
                 building = false;
             }
             downloadBytes[name] = 0;
-            foreach (var go in active.objects.Where(g => g.transform.parent is null).ToList()) Refresh(go);
+            Roots().ForEach(Refresh);
         }
 
         public static void Frames(int count)
@@ -447,7 +457,7 @@ namespace UnityEngine
         /// </summary>
         public static void Reset()
         {
-            if (active != null) foreach (var go in active.objects.Where(g => g.transform.parent is null).ToList()) DestroyNow(go);
+            Unload();
             active = null;
             pendingScene = null;
             foreach (var list in new IList[] { destroyQueue, invokes, routines, tickers }) list.Clear();
