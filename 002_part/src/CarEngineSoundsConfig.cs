@@ -76,7 +76,8 @@ public class CarEngineSoundsConfig : MonoBehaviour
     public void Show_Change_EngineSounds()
     {
         //PlayerPrefs (0=i6 German 02, 1= V8 American Classic, 2=V12 Italian, 3=V12 British, 4=i4 German)
-        soundEngineInt = PlayerPrefs.GetInt(GamePrefs.EngineSoundsPref, 3);
+        // A choice still waiting for its delay is not saved yet, so it is kept.
+        if (!IsInvoking(nameof(SetEngineSound))) soundEngineInt = PlayerPrefs.GetInt(GamePrefs.EngineSoundsPref, 3);
 
         // When no name is showing, this only displays the current one for 6 s.
         if (!showingEngineName)

@@ -30,8 +30,10 @@ public class LoadNextMap : MonoBehaviour
     {
         var getDownloadSize = Addressables.GetDownloadSizeAsync(sceneName);
         yield return getDownloadSize;
+        long downloadSize = getDownloadSize.Result;
+        Addressables.Release(getDownloadSize);
 
-        if (getDownloadSize.Result > 0)
+        if (downloadSize > 0)
         {
             m_SceneLoadOpHandle = Addressables.LoadSceneAsync(sceneName, LoadSceneMode.Single, activateOnLoad : true, 100);
 

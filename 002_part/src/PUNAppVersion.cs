@@ -22,9 +22,8 @@ public class PUNAppVersion : MonoBehaviour
             // Request and wait for the desired page.
             yield return webRequest.SendWebRequest();
 
-            // Only connection errors keep the default; other failures still try to parse the
-            // response body.
-            if (webRequest.result == UnityWebRequest.Result.ConnectionError)
+            // Any failed request keeps the default; only a successful response body is parsed.
+            if (webRequest.result != UnityWebRequest.Result.Success)
             {
                 Debug.Log("'AppSettings.AppVersion' set to Default");
             }

@@ -47,13 +47,14 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public float percent;
         public object result;
         public AsyncOperationStatus status;
+        public bool released;
     }
 
     public struct AsyncOperationHandle<TObject> : IDone
     {
         internal Operation op;
 
-        public bool IsValid() => op != null;
+        public bool IsValid() => op != null && !op.released;
         public bool IsDone => op != null && op.status != AsyncOperationStatus.None;
         public float PercentComplete => op?.percent ?? 0f;
         public TObject Result => op?.result is TObject result ? result : default;
@@ -70,6 +71,11 @@ namespace UnityEngine.AddressableAssets
         /// </summary>
         public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key) =>
             new AsyncOperationHandle<long> { op = new Operation { percent = 1f, result = Host.DownloadSize(key as string), status = AsyncOperationStatus.Succeeded } };
+
+        /// <summary>
+        /// Frees the operation; its handles are no longer valid.
+        /// </summary>
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => handle.op.released = true;
 
         /// <summary>
         /// Loads over a few frames (more when bytes must be downloaded) with rising PercentComplete.
