@@ -132,8 +132,8 @@ public static class Scenes
                 (layers[y, x, 0], layers[y, x, 1]) = x < 2 ? (0.8f, 0.2f) : (0.3f, 0.7f);
         terrain.terrainData.SetAlphamaps(0, 0, layers);
 
-        MakeMaskedButton("Map Button", new Vector3(1280, 720, 0), false);
-        MakeMaskedButton("Locked Button", new Vector3(1280, 600, 0), true);
+        MakeMaskedButton("Map Button", new Vector3(1230, 670, 0), false);
+        MakeMaskedButton("Locked Button", new Vector3(1230, 550, 0), true);
         Make("EventSystem Checker", null, typeof(EventSystemChecker));
 
         var carToEdit = Make<RCC_CarControllerV3>("Car To Edit", null);
@@ -142,7 +142,7 @@ public static class Scenes
     }
 
     /// <summary>
-    /// A 100 x 100 button anchored at its top right corner, whose sprite is opaque on its left half.
+    /// A 100 x 100 button around its centre, whose sprite is opaque on its left half.
     /// </summary>
     static void MakeMaskedButton(string name, Vector3 position, bool unreadable)
     {
@@ -153,7 +153,7 @@ public static class Scenes
         texture.Apply(false, unreadable);
         var button = Make(name, null, typeof(RectTransform), typeof(Image));
         var rect = (RectTransform)button.transform;
-        (rect.position, rect.sizeDelta, rect.pivot) = (position, new Vector2(100, 100), new Vector2(1, 1));
+        (rect.position, rect.sizeDelta) = (position, new Vector2(100, 100));
         button.GetComponent<Image>().sprite = Sprite.Create(texture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
         button.AddComponent<AlphaButtonClickMask>();
     }

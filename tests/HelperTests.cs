@@ -78,7 +78,7 @@ public class HelperTests : GameTest
     {
         Run("scene Lobby");
         new GameObject("Checker", typeof(EventSystemChecker));
-        Assert.Single(Host.SceneObjects(), g => g.GetComponent<EventSystem>() != null);
+        Assert.NotNull(Assert.Single(Host.SceneObjects(), g => g.GetComponent<EventSystem>() != null).GetComponent<StandaloneInputModule>());
     }
 
     [Fact]
@@ -149,6 +149,7 @@ public class HelperTests : GameTest
         Assert.Equal(0, TerrainSurface.GetMainTexture(Vector3.zero));
         Assert.Contains("mix 0.8, 0.2; main texture 0", Run("scene SRP3M_scene1Game", "terrain -0.1 0"));
         Assert.Contains("mix 0.3, 0.7; main texture 1", Run("terrain 0 0"));
+        Assert.Contains("mix 0.3, 0.7; main texture 1", Run("terrain 500 500"));
     }
 
     [Fact]

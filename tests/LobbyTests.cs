@@ -189,7 +189,8 @@ public class LobbyTests : GameTest
         Assert.Equal(1, LocalCars());
         PhotonNetwork.Instantiate(GameProperties.PlayerCars[0], Vector3.zero, Quaternion.identity, 0);
         Run("wait 2.1");
-        Assert.Equal(0, LocalCars());
+        Assert.Equal(1, LocalCars());
+        Assert.True(MCM_SpawnPlayerCar.PlayerCar);
     }
 
     [Fact]

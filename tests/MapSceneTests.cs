@@ -151,6 +151,17 @@ public class MapSceneTests : GameTest
     }
 
     [Fact]
+    public void QWorksWithoutTheOptionalGraphicsDropdown()
+    {
+        Run("scene SRP3M_scene1Game", "wait 0.5");
+        SetField(Find<GameManager>("Game Manager"), "_graphicsLevelDropdown", null);
+        Run("key Q", "frames 2");
+        Assert.False(Find("Detail Grass").activeSelf);
+        Run("wait 1.1", "key Q", "frames 2");
+        Assert.Equal(0, GameManager.GraphicsQualityLevel);
+    }
+
+    [Fact]
     public void AnotherQualityLevelIsStoredButAppliesNothing()
     {
         Run("scene SRP3M_scene1Game", "select Graphics Dropdown 2");

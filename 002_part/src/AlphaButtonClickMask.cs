@@ -36,7 +36,7 @@ public class AlphaButtonClickMask : MonoBehaviour, ICanvasRaycastFilter
         Vector2 point;
         RectTransformUtility.ScreenPointToLocalPointInRectangle(_image.rectTransform, sp, eventCamera, out point);
         Vector2 size = _image.rectTransform.rect.size;
-        Vector2 w = new Vector2(1 + point.x / size.x, 1 + point.y / size.y);
+        Vector2 w = new Vector2(_image.rectTransform.pivot.x + point.x / size.x, _image.rectTransform.pivot.y + point.y / size.y);
         Vector2 v = new Vector2(_image.sprite.rect.x + w.x * _image.sprite.rect.width, _image.sprite.rect.y + w.y * _image.sprite.rect.height);
         v.x /= _image.sprite.texture.width;
         v.y /= _image.sprite.texture.height;

@@ -5,7 +5,7 @@ public class EventSystemChecker : MonoBehaviour
 {
     void Awake()
     {
-        // Without an EventSystem in the scene, UI receives no clicks.
-        if (!FindObjectOfType<EventSystem>()) new GameObject("EventSystem").AddComponent<EventSystem>();
+        // Without an EventSystem and its input module in the scene, UI receives no clicks.
+        if (!FindObjectOfType<EventSystem>()) new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
     }
 }

@@ -372,13 +372,13 @@ public class GameManager : MonoBehaviour
             GraphicsQualityLevel = 1;
             // Changing the dropdown value raises its listener, which also calls
             // SetGraphicsQuality.
-            _graphicsLevelDropdown.value = 1;
+            if (_graphicsLevelDropdown) _graphicsLevelDropdown.value = 1;
             SetGraphicsQuality(level: 1);
         }
         else
         {
             GraphicsQualityLevel = 0;
-            _graphicsLevelDropdown.value = 0;
+            if (_graphicsLevelDropdown) _graphicsLevelDropdown.value = 0;
             SetGraphicsQuality(level: 0);
         }
 

@@ -650,9 +650,8 @@ public class MCM_SpawnPlayerCar : MonoBehaviourPunCallbacks
                         if (photonView.OwnerActorNr == viewID)
                         {
                             // Only the local player's own duplicates are destroyed here, so each
-                            // client removes only its own extra cars; with two or more of its own,
-                            // all of them are destroyed, including the current one.
-                            if (photonView.IsMine)
+                            // client removes only its own extra cars and keeps the current one.
+                            if (photonView.IsMine && photonView.gameObject != PlayerCar)
                             {
                                 PhotonNetwork.Destroy(photonView);
                             }

@@ -29,6 +29,9 @@ using UnityEngine;
             // Same mapping as mapX. With terrain at z 0, size 1000 and alphamap height 512, z 250
             // gives cell 128; the cast truncates.
             int mapZ = (int)(((worldPos.z - terrainPos.z) / terrainData.size.z) * terrainData.alphamapHeight);
+            // Points on the far edge or beyond the terrain read the nearest cell.
+            mapX = Mathf.Clamp(mapX, 0, terrainData.alphamapWidth - 1);
+            mapZ = Mathf.Clamp(mapZ, 0, terrainData.alphamapHeight - 1);
 
 
 

@@ -1,5 +1,5 @@
-// Stand-in for Unity's vector, quaternion, matrix, rect, bounds and colour types; the arithmetic is
-// handed on to System.Numerics.
+// Stand-in for Unity's vector, quaternion, matrix, rect, bounds and colour types and Mathf; the
+// arithmetic is handed on to System.Numerics.
 using System;
 using SN = System.Numerics;
 
@@ -163,5 +163,10 @@ namespace UnityEngine
 
         public static implicit operator Color32(Color c) =>
             new Color32 { r = (byte)(c.r * 255), g = (byte)(c.g * 255), b = (byte)(c.b * 255), a = (byte)(c.a * 255) };
+    }
+
+    public static class Mathf
+    {
+        public static int Clamp(int value, int min, int max) => Math.Clamp(value, min, max);
     }
 }

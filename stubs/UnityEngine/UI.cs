@@ -67,6 +67,11 @@ namespace UnityEngine.UI
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : MonoBehaviour { }
+
+    /// <summary>
+    /// The input module that passes mouse and keyboard input to an EventSystem's UI.
+    /// </summary>
+    public class StandaloneInputModule : MonoBehaviour { }
 }
 
 namespace TMPro
