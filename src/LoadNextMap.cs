@@ -72,14 +72,13 @@ public class LoadNextMap : MonoBehaviour
         // Strips "Game" so a name like "SRP3M_scene12Game" ends in its number, which the parses
         // below read.
         currentSceneName = new StringBuilder(currentSceneName).Replace("Game", "").ToString();
-        string currentSceneNameWithNoNr = currentSceneName;
 
         int currentSceneNumber;
         // Tries a two-digit suffix first, then one digit; e.g. "scene7" fails on "e7" and reads 7.
         // Names with no trailing number count as level 0.
-        if (int.TryParse(currentSceneNameWithNoNr.Substring(currentSceneNameWithNoNr.Length - 2, 2), out currentSceneNumber) == false)
+        if (int.TryParse(currentSceneName.Substring(currentSceneName.Length - 2, 2), out currentSceneNumber) == false)
         {
-            if (int.TryParse(currentSceneNameWithNoNr.Substring(currentSceneNameWithNoNr.Length - 1, 1), out currentSceneNumber) == false)
+            if (int.TryParse(currentSceneName.Substring(currentSceneName.Length - 1, 1), out currentSceneNumber) == false)
             {
                 currentSceneNumber = 0;
             }

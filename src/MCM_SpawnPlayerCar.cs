@@ -141,7 +141,7 @@ public class MCM_SpawnPlayerCar : MonoBehaviourPunCallbacks
     {
         // The area sits 40 pixels in from the right edge, starts at 28% of the screen height and
         // fills the remaining 72%.
-        playersListGuiRect = new Rect(((float)Screen.width) - (playersListGuiRect_Width + 40), Screen.height * 0.28f, playersListGuiRect_Width, Screen.height * 0.72f);
+        playersListGuiRect = new Rect(Screen.width - (playersListGuiRect_Width + 40), Screen.height * 0.28f, playersListGuiRect_Width, Screen.height * 0.72f);
     }
 
     public void OnGUI()

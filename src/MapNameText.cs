@@ -13,10 +13,8 @@ public class MapNameText : MonoBehaviour
     {        
         var mapText = GetComponent<TMP_Text>();
         
-        var scene = SceneManager.GetActiveScene();
-        var sceneName = scene.name;
         // Every "Game" is removed, so "Game12" becomes "12".
-        var mapNameToUse = new StringBuilder(sceneName)
+        var mapNameToUse = new StringBuilder(SceneManager.GetActiveScene().name)
             .Replace("Game", "")
             .ToString();
         

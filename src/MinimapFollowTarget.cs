@@ -20,10 +20,7 @@ public class MinimapFollowTarget : MonoBehaviour
         }
         else
         {
-            Scene activeScene = SceneManager.GetActiveScene();
-            GameObject[] rootObjectsArray = activeScene.GetRootGameObjects();
-
-            foreach (GameObject gameObject in rootObjectsArray)
+            foreach (GameObject gameObject in SceneManager.GetActiveScene().GetRootGameObjects())
             {
                 if (gameObject.CompareTag("Player"))
                 {

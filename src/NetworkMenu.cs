@@ -205,7 +205,7 @@ public class NetworkMenu : MonoBehaviourPunCallbacks
         GUILayout.Label("Player name:", GUILayout.Width(120f));
         // The name is filtered every frame and cut to 14 characters before being written back to
         // the nickname.
-        PhotonNetwork.LocalPlayer.NickName = GUILayout.TextField((string)ChatFilter.Filter(PhotonNetwork.LocalPlayer.NickName), 14);
+        PhotonNetwork.LocalPlayer.NickName = GUILayout.TextField(ChatFilter.Filter(PhotonNetwork.LocalPlayer.NickName), 14);
         GUILayout.Space(158f);
         // GUI.changed is cumulative for the frame, so later checks also fire after a name edit.
         if (GUI.changed)
@@ -224,8 +224,7 @@ public class NetworkMenu : MonoBehaviourPunCallbacks
         GUI.skin = _skin2;
         if (GUILayout.Button(_regenSceneNrTex, GUILayout.Width(24f), GUILayout.Height(24f)))
         {
-            string tmpSceneName = "srp3m scene " + RandomNumber();
-            _sceneName = tmpSceneName;
+            _sceneName = "srp3m scene " + RandomNumber();
         }
         GUI.skin = _skin;
         GUILayout.FlexibleSpace();
@@ -548,8 +547,6 @@ public class NetworkMenu : MonoBehaviourPunCallbacks
             }
             else
             {
-                maxConnectedObject = new MaxConnectedPlayers();
-                // The parsed object replaces the one made on the line before.
                 maxConnectedObject = JsonUtility.FromJson<MaxConnectedPlayers>(webRequest.downloadHandler.text);
                 maxNumberOfConnectedPlayers = maxConnectedObject.maxConnectedPlayersToApp;
 
@@ -622,7 +619,6 @@ public class NetworkMenu : MonoBehaviourPunCallbacks
     string RandomNumber()
     {
         // The upper bound is exclusive, so numbers run 1001 to 9998.
-        int tmpRandom = UnityEngine.Random.Range(1001, 9999);
-        return tmpRandom.ToString();
+        return UnityEngine.Random.Range(1001, 9999).ToString();
     }
 }
