@@ -13,7 +13,7 @@ public class CarEngineSoundsConfig : MonoBehaviour
     public List<RealisticEngineSound> EngineSoundsList;
     private GameManager _gameManager;
     private RCC_CustomizerExample _rcc_CustomizerExample;
-    private int soundEngineInt;
+    private int engineSoundIndex;
     private string engineName;
 
     private bool showingEngineName;
@@ -44,13 +44,13 @@ public class CarEngineSoundsConfig : MonoBehaviour
         }
 
         //PlayerPrefs (0=i6 German 02, 1= V8 American Classic, 2=V12 Italian, 3=V12 British, 4=i4 German)
-        soundEngineInt = PlayerPrefs.GetInt(GamePrefs.EngineSoundsPref, 3);
+        engineSoundIndex = PlayerPrefs.GetInt(GamePrefs.EngineSoundsPref, 3);
 
         // The saved index serves as both list index and dropdown value, so list order must match
         // the dropdown and the names below. The default of 3 gives "V12 British".
         DisableAllEngineSounds();
-        EngineSoundsList[soundEngineInt].gameObject.SetActive(true);
-        _rcc_CustomizerExample.engineSoundDropdown.value = soundEngineInt;
+        EngineSoundsList[engineSoundIndex].gameObject.SetActive(true);
+        _rcc_CustomizerExample.engineSoundDropdown.value = engineSoundIndex;
     }
 
     private void OnDisable()
@@ -77,7 +77,7 @@ public class CarEngineSoundsConfig : MonoBehaviour
     {
         //PlayerPrefs (0=i6 German 02, 1= V8 American Classic, 2=V12 Italian, 3=V12 British, 4=i4 German)
         // A choice still waiting for its delay is not saved yet, so it is kept.
-        if (!IsInvoking(nameof(SetEngineSound))) soundEngineInt = PlayerPrefs.GetInt(GamePrefs.EngineSoundsPref, 3);
+        if (!IsInvoking(nameof(SetEngineSound))) engineSoundIndex = PlayerPrefs.GetInt(GamePrefs.EngineSoundsPref, 3);
 
         // When no name is showing, this only displays the current one for 6 s.
         if (!showingEngineName)
@@ -100,11 +100,11 @@ public class CarEngineSoundsConfig : MonoBehaviour
         }
 
         // Advances from the saved value and wraps to 0 after the last entry.
-        soundEngineInt++;
+        engineSoundIndex++;
         
-        if (soundEngineInt > EngineSoundsList.Count - 1)
+        if (engineSoundIndex > EngineSoundsList.Count - 1)
         {
-            soundEngineInt = 0;
+            engineSoundIndex = 0;
         }
 
         ClearMessages();
@@ -117,15 +117,15 @@ public class CarEngineSoundsConfig : MonoBehaviour
 
     private void SetEngineSound()
     {
-        EngineSoundsList[soundEngineInt].gameObject.SetActive(true);
+        EngineSoundsList[engineSoundIndex].gameObject.SetActive(true);
         Get_NameOf_EngineSound();
 
         if (!_gameManager)
         {
             Get_GameManager();
         }
-        _rcc_CustomizerExample.engineSoundDropdown.value = soundEngineInt;
-        PlayerPrefs.SetInt(GamePrefs.EngineSoundsPref, soundEngineInt);
+        _rcc_CustomizerExample.engineSoundDropdown.value = engineSoundIndex;
+        PlayerPrefs.SetInt(GamePrefs.EngineSoundsPref, engineSoundIndex);
         _gameManager.GameMessagesTxt.text = this.engineName;
 
         // Left true so another press within these 6 s advances again.
@@ -161,7 +161,7 @@ public class CarEngineSoundsConfig : MonoBehaviour
     {
 
         // Cases must follow EngineSoundsList order. Any index without a case shows an empty name.
-        switch (soundEngineInt)
+        switch (engineSoundIndex)
         {
             case 0:
                 engineName = "i6 German 02";

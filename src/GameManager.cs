@@ -233,7 +233,7 @@ public class GameManager : MonoBehaviour
             // unchanged value, which raises no event.
             _graphicsLevelDropdown.onValueChanged.AddListener(call: a =>
             {
-                GetGrahicLevelFromDropdown();
+                GetGraphicsLevelFromDropdown();
             });
         }        
         
@@ -352,7 +352,7 @@ public class GameManager : MonoBehaviour
         PlayerPrefs.SetInt(GamePrefs.GraphicsQualityLevelPref, level);
     }
 
-    private void GetGrahicLevelFromDropdown()
+    private void GetGraphicsLevelFromDropdown()
     {
         SetGraphicsQuality(_graphicsLevelDropdown.value);
     }

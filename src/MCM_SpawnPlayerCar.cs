@@ -618,7 +618,7 @@ public class MCM_SpawnPlayerCar : MonoBehaviourPunCallbacks
 
             List<PhotonView> photonViews = new List<PhotonView>();
 
-            List<int> viewIDs = new List<int>();
+            List<int> ownerActorNumbers = new List<int>();
 
             foreach (var item in rootObjects)
             {
@@ -633,21 +633,21 @@ public class MCM_SpawnPlayerCar : MonoBehaviourPunCallbacks
                 if (car.TryGetComponent<PhotonView>(out var view))
                 {
                     photonViews.Add(view);
-                    viewIDs.Add(view.OwnerActorNr);
+                    ownerActorNumbers.Add(view.OwnerActorNr);
                 }
             }
 
             // Groups the owners' actor numbers of root-level cars; an actor number that appears
             // more than once means that player has several networked cars in the scene.
-            var duplicates = viewIDs.GroupBy(x => x).Where(g => g.Count() > 1).Select(y => y.Key).ToList();
+            var duplicates = ownerActorNumbers.GroupBy(x => x).Where(g => g.Count() > 1).Select(y => y.Key).ToList();
 
             if (duplicates.Count() > 0)
             {
-                foreach (int viewID in duplicates)
+                foreach (int ownerActorNumber in duplicates)
                 {
                     foreach (var photonView in photonViews)
                     {
-                        if (photonView.OwnerActorNr == viewID)
+                        if (photonView.OwnerActorNr == ownerActorNumber)
                         {
                             // Only the local player's own duplicates are destroyed here, so each
                             // client removes only its own extra cars and keeps the current one.

@@ -20,11 +20,11 @@ public class MinimapFollowTarget : MonoBehaviour
         }
         else
         {
-            foreach (GameObject gameObject in SceneManager.GetActiveScene().GetRootGameObjects())
+            foreach (GameObject rootObject in SceneManager.GetActiveScene().GetRootGameObjects())
             {
-                if (gameObject.CompareTag("Player"))
+                if (rootObject.CompareTag("Player"))
                 {
-                    target = gameObject.transform;
+                    target = rootObject.transform;
                 }
             }
         }

@@ -106,7 +106,7 @@ public class NetworkMenu : MonoBehaviourPunCallbacks
 
         cachedRoomList = new Dictionary<string, RoomInfo>();
 
-        // This client will automatically load the game scene it the Master Client loads it.
+        // This client will automatically load the game scene if the Master Client loads it.
         PhotonNetwork.AutomaticallySyncScene = true;
 
         // Every app user gets a random player name
@@ -251,7 +251,7 @@ public class NetworkMenu : MonoBehaviourPunCallbacks
 
                 // Exposing "map" to the lobby lets room listings show each room's map;
                 // "map"+number is listed too.
-                string[] mapName = new string[]
+                string[] propertiesForLobby = new string[]
                 {
                     "map",
                     "map" + currentMapNumber.ToString()
@@ -259,7 +259,7 @@ public class NetworkMenu : MonoBehaviourPunCallbacks
 
                 ExitGames.Client.Photon.Hashtable selectedMap = new ExitGames.Client.Photon.Hashtable() { { "map", "map " + currentMapNumber.ToString() } };
                 // Room names are lowercase, matching the stored scene name.
-                PhotonNetwork.CreateRoom(_sceneName.ToLower(), new RoomOptions { MaxPlayers = maxPlayers, IsVisible = true, CustomRoomProperties = selectedMap, CustomRoomPropertiesForLobby = mapName });
+                PhotonNetwork.CreateRoom(_sceneName.ToLower(), new RoomOptions { MaxPlayers = maxPlayers, IsVisible = true, CustomRoomProperties = selectedMap, CustomRoomPropertiesForLobby = propertiesForLobby });
             }
         }
         // Enable buttons if the server is not full
